@@ -381,6 +381,10 @@ namespace CustomSectMod
                 GUILayout.Space(15);
 
                 GUILayout.BeginHorizontal();
+                if (GUILayout.Button("进入门派", GUILayout.Height(40)))
+                {
+                    EnterOwnSect();
+                }
                 if (GUILayout.Button("放弃掌门之位", GUILayout.Height(40)))
                 {
                     AbandonSect();

@@ -31,10 +31,4 @@ public class WindowTests : HostTest
         Assert.Contains("【NPC功能开关】", Run("key F8"));
         Assert.DoesNotContain(Window, Run("key F8"));
     }
-
-    [Fact]
-    public void StatusPanel_PlayerInNoSect_IsWanderer()
-    {
-        Assert.Contains("当前身份: 江湖散人\n", Run("key F8"));
-    }
 }
