@@ -790,6 +790,7 @@ namespace CustomSectMod
                     targetSect.totalPopulation = 0;
 
                     // 重新计算资源统计（根据玩家等级）
+                    player.heroForceLv = 5;
                     RecalculateForceResources(targetSect, worldData);
 
                     LOG.Msg("门派资源统计已清空并重新计算");

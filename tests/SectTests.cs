@@ -23,7 +23,7 @@ public class SectTests : HostTest
         var player = World.Player();
         Assert.Equal((1, 5, true), (player.belongForceID, player.heroForceLv, player.isLeader));
         Assert.All(sect.resourceStore, amount => Assert.Equal(0f, amount));
-        Assert.Equal((2000, 1), (sect.totalPopulation, sect.heroLvNum.Sum()));
+        Assert.Equal((2000, 1, 1, 100, -100f), (sect.totalPopulation, sect.heroLvNum.Sum(), sect.heroLvNum[5], sect.totalSalary, sect.resourceChange[0]));
         Assert.Contains("总人口: 2000", output);
         Assert.All(new[] { 101, 102, 103, 104 }, id => Assert.Equal("天机阁", Area(id)));
         Assert.Equal("[CustomSectMod]\nEnableMod = true\n", File.ReadAllText("UserData/MelonPreferences.cfg"));
