@@ -10,7 +10,7 @@ namespace CustomSectMod
         /// Only the hero with ID 0 is redirected to the chosen sect; every other hero keeps the
         /// result the game computed. includeServant has no effect on the override.
         /// </summary>
-        [HarmonyPatch(typeof(Il2Cpp.HeroData), nameof(Il2Cpp.HeroData.GetForce), new System.Type[] { typeof(bool) })]
+        [HarmonyPatch(typeof(Il2Cpp.HeroData), nameof(Il2Cpp.HeroData.GetForce), typeof(bool))]
         [HarmonyPostfix]
         public static void HeroData_GetForce_Postfix(Il2Cpp.HeroData __instance, bool includeServant, ref Il2Cpp.ForceData __result)
         {

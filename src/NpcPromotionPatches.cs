@@ -113,7 +113,7 @@ namespace CustomSectMod
 
             GUI.color = new Color(0.2f, 0.8f, 0.2f, 1f);
             buttonStyle.normal.textColor = Color.white;
-            if (GUILayout.Button("晋升 (+1等级)", buttonStyle, new GUILayoutOption[] { GUILayout.Height(50) }))
+            if (GUILayout.Button("晋升 (+1等级)", buttonStyle, GUILayout.Height(50)))
             {
                 // Levels run from 0 to 5 and map onto the six names in GetLevelName. Promotion
                 // stops at 5, demotion at 0.
@@ -133,7 +133,7 @@ namespace CustomSectMod
             GUILayout.Space(15);
 
             GUI.color = new Color(1f, 0.6f, 0.2f, 1f);
-            if (GUILayout.Button("贬黜 (-1等级)", buttonStyle, new GUILayoutOption[] { GUILayout.Height(50) }))
+            if (GUILayout.Button("贬黜 (-1等级)", buttonStyle, GUILayout.Height(50)))
             {
                 if (_currentHero.heroForceLv > 0)
                 {
@@ -151,7 +151,7 @@ namespace CustomSectMod
             GUILayout.Space(15);
 
             GUI.color = new Color(0.9f, 0.2f, 0.2f, 1f);
-            if (GUILayout.Button("罢黜 (逐出门派)", buttonStyle, new GUILayoutOption[] { GUILayout.Height(50) }))
+            if (GUILayout.Button("罢黜 (逐出门派)", buttonStyle, GUILayout.Height(50)))
             {
                 _confirmAction = "expel";
                 _confirmMessage = $"确定要将 {_currentHero.heroName} 罢黜出门派吗？\n（该NPC将变为江湖散人）";
@@ -167,7 +167,7 @@ namespace CustomSectMod
             cancelStyle.fontSize = 16;
             cancelStyle.fontStyle = FontStyle.Bold;
 
-            if (GUILayout.Button("取消", cancelStyle, new GUILayoutOption[] { GUILayout.Height(45) }))
+            if (GUILayout.Button("取消", cancelStyle, GUILayout.Height(45)))
             {
                 // Clearing the hero hides everything until another detail view is shown.
                 // Cancelling the confirm dialog instead drops back to the main button with the
@@ -197,7 +197,7 @@ namespace CustomSectMod
             labelStyle.fontSize = 14;
             labelStyle.alignment = TextAnchor.MiddleCenter;
             labelStyle.wordWrap = true;
-            GUILayout.Label(_confirmMessage, labelStyle, new GUILayoutOption[] { GUILayout.Height(60) });
+            GUILayout.Label(_confirmMessage, labelStyle, GUILayout.Height(60));
 
             GUILayout.Space(20);
 
@@ -220,7 +220,7 @@ namespace CustomSectMod
                 GUI.color = new Color(1f, 0.6f, 0.2f, 1f);
             }
 
-            if (GUILayout.Button("确认", buttonStyle, new GUILayoutOption[] { GUILayout.Height(40) }))
+            if (GUILayout.Button("确认", buttonStyle, GUILayout.Height(40)))
             {
                 ExecuteAction();
                 _showConfirmDialog = false;
@@ -228,7 +228,7 @@ namespace CustomSectMod
 
             GUI.color = Color.white;
 
-            if (GUILayout.Button("取消", new GUILayoutOption[] { GUILayout.Height(40) }))
+            if (GUILayout.Button("取消", GUILayout.Height(40)))
             {
                 _showConfirmDialog = false;
             }
