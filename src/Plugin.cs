@@ -835,7 +835,6 @@ namespace CustomSectMod
 
                 // 获取门派主区域并改名
                 AreaData mainArea = GetAreaByID(targetSect.mainAreaID);
-                string oldForceName = mainArea?.areaName;
                 if (mainArea != null)
                 {
                     // 更改区域名称
@@ -1050,7 +1049,7 @@ namespace CustomSectMod
 
                 // 更改门派名称
                 targetForce.forceName = newName;
-                LOG.Msg($"已修改门派名称");
+                LOG.Msg("已修改门派名称");
 
                 // 改名门派主区域
                 AreaData mainArea = GetAreaByID(targetForce.mainAreaID);
@@ -1308,7 +1307,7 @@ namespace CustomSectMod
                     }
                 }
 
-                LOG.Msg($"资源收支计算完成:");
+                LOG.Msg("资源收支计算完成:");
                 LOG.Msg($"  银钱变化: {force.resourceChange[0]:F1} (俸禄支出: {totalSalaryExpense:F1})");
                 LOG.Msg($"  总俸禄: {force.totalSalary}");
                 LOG.Msg($"  总人口: {force.totalPopulation}");
